@@ -205,7 +205,10 @@ public class Smelter : MonoBehaviour
     public bool OnAddOre(Humanoid user, ItemDrop.ItemData item)
     {
         item ??= FindCookableItem(user.m_inventory);
-        return item != null && user.m_inventory.RemoveItem(item);
+        if (item == null)
+            return false;
+        user.m_inventory.RemoveItem(item);
+        return true;
     }
 
     public ItemDrop.ItemData FindCookableItem(Inventory inventory)
