@@ -102,6 +102,8 @@ namespace CantTouchThis
             // The cache is rebuilt at game start so that ObjectDB and ZNetScene are populated.
             // Get() would otherwise lazily build from whatever exists at the first query.
             CraftingDataCache.Build();
+            // Verdicts resolved against the earlier data are forgotten with it.
+            ResetForbiddenItems();
         }
 
         [HarmonyPatch(typeof(Game), "OnDestroy")]
@@ -403,9 +405,8 @@ namespace CantTouchThis
 
         private static bool IsForbidden(string itemName)
         {
-            // The two memo sets are cleared only by ResetForbiddenItems, not when the crafting
-            // cache is rebuilt. An answer computed before Game.Start, when the crafting cache may
-            // still be empty, therefore stays cached for the rest of the session.
+            // The two memo sets are cleared by ResetForbiddenItems, on a config change and when
+            // Game.Start rebuilds the crafting cache, so no answer computed before it survives.
             if (_forbiddenItemsCache.Contains(itemName))
                 return true;
             if (_allowedItemsCache.Contains(itemName))

@@ -33,6 +33,7 @@ namespace CantTouchThis.Tests
             Player.m_inventory.GetAllItems().Clear();
             ObjectDB.m_recipes.Clear();
             Scene.m_namedPrefabs.Clear();
+            Game.OnDestroy();
             Console.SetOut(_messages);
         }
 
