@@ -44,7 +44,6 @@ namespace UnityEngine
         public Component AddComponent(System.Type type)
         {
             var component = (Component)System.Activator.CreateInstance(type);
-            component.name = name;
             component.gameObject = this;
             _components.Add(component);
             type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
