@@ -400,7 +400,7 @@ namespace CantTouchThis
                     .ToHashSet(StringComparer.Ordinal);
             }
 
-            Jotunn.Logger.LogDebug($"Forbidden items: {_forbiddenItemsSet.Count}");
+            Logger.LogDebug($"Forbidden items: {_forbiddenItemsSet.Count}");
         }
 
         private static bool IsForbidden(string itemName)
