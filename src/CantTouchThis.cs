@@ -31,7 +31,7 @@ namespace CantTouchThis
         private static CantTouchThis _instance;
 
         private static ConfigEntry<string> _forbiddenItemsConfig;
-        private static ConfigEntry<bool> _removeRecipesFromUIConfig;
+        private static ConfigEntry<bool> _hideForbiddenItemsConfig;
 
         private static HashSet<string> _forbiddenItemsSet;
         private static HashSet<string> _forbiddenItemsCache;
@@ -78,7 +78,7 @@ namespace CantTouchThis
             _forbiddenItemsConfig.SettingChanged += (_, _) => ResetForbiddenItems();
             ResetForbiddenItems();
 
-            _removeRecipesFromUIConfig = Config.Bind(
+            _hideForbiddenItemsConfig = Config.Bind(
                 "Config",
                 "Hide Forbidden Items in UI",
                 false,
@@ -177,7 +177,7 @@ namespace CantTouchThis
         [HarmonyPostfix]
         private static void PostfixGetAvailableRecipes(ref List<Recipe> available)
         {
-            if (!_removeRecipesFromUIConfig.Value)
+            if (!_hideForbiddenItemsConfig.Value)
                 return;
 
             // This hides recipes only from the list. Crafting is still blocked independently by
@@ -213,7 +213,7 @@ namespace CantTouchThis
         [HarmonyPostfix]
         private static void PostfixUpdateAvailable(PieceTable __instance)
         {
-            if (!_removeRecipesFromUIConfig.Value)
+            if (!_hideForbiddenItemsConfig.Value)
                 return;
 
             // This mutates the table's cached per-category lists in place after each refresh, so
