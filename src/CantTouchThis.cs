@@ -328,8 +328,8 @@ namespace CantTouchThis
             }
 
             __result = null;
-            // Delayed by one frame, presumably so this message follows the station's own feedback
-            // for the same interaction rather than being shown alongside it.
+            // Delayed by one frame, so this message follows the station's own feedback for the
+            // same interaction rather than being shown alongside it.
             Message(itemName, true);
         }
 
@@ -414,7 +414,7 @@ namespace CantTouchThis
 
             // Each top-level query starts with a fresh visited set, so a name visited while
             // resolving one item never skews the answer for another. The result is memoised per
-            // name until the config changes.
+            // name until the next ResetForbiddenItems.
             bool result = ResolveItemForbidden(itemName, []);
 
             if (result)
